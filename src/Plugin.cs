@@ -14,6 +14,7 @@ namespace LootBeam
         private LootBeamManager _beamManager;
         private bool _isRetrying = false;
         private bool _assetBundlesLoaded = false;
+        private int _unloadCount = 0;
 
         public void OnLoad()
         {
@@ -141,10 +142,15 @@ namespace LootBeam
         private async void DelayedRetry()
         {
             Debug.Log("[LootBeamMod] Waiting 1 second before retry...");
+            int unloadCount = _unloadCount;
             await Task.Delay(1000);
+            if (unloadCount != _unloadCount)
+            {
+                return;
+            }
             // Cleared before calling back in so that, if the manager is still missing, the next
             // attempt logs a warning and schedules one more one-second retry, repeating every
-            // second until found.
+            // second until found or unloaded.
             _isRetrying = false;
             TryAttachToGameManager();
         }
@@ -152,6 +158,8 @@ namespace LootBeam
         public void OnUnload()
         {
             Debug.Log("[LootBeamMod] Unloading mod...");
+            _unloadCount++;
+            _isRetrying = false;
 
             if (_beamManager != null)
             {

@@ -89,7 +89,7 @@ namespace UnityEngine
 
         public static AssetBundle LoadFromFile(string path)
         {
-            return File.Exists(path) ? new AssetBundle { name = path, _assetNames = File.ReadAllLines(path) } : null;
+            return File.Exists(path) ? new AssetBundle { _assetNames = File.ReadAllLines(path) } : null;
         }
 
         // A prefab, not an object in the scene.
