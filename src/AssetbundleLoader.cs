@@ -40,7 +40,7 @@ namespace LootBeam
             onComplete?.Invoke();
         }
 
-        public static Dictionary<LootRarity, GameObject> GetAllAssetbundles()
+        public static Dictionary<LootRarity, GameObject> GetAllBeamPrefabs()
         {
             return new Dictionary<LootRarity, GameObject>(_beamPrefabs);
         }

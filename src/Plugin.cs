@@ -37,10 +37,10 @@ namespace LootBeam
                 }
                 else
                 {
-                    // Get loaded AssetBundles and update manager
-                    var assetBundles = AssetbundleLoader.GetAllAssetbundles();
-                    _beamManager.SetBeamPrefabs(assetBundles);
-                    Debug.Log($"[LootBeamMod] Updated manager with {assetBundles.Count} loaded AssetBundles");
+                    // Get loaded beam prefabs and update manager
+                    var beamPrefabs = AssetbundleLoader.GetAllBeamPrefabs();
+                    _beamManager.SetBeamPrefabs(beamPrefabs);
+                    Debug.Log($"[LootBeamMod] Updated manager with {beamPrefabs.Count} loaded AssetBundles");
                 }
             });
         }
@@ -124,14 +124,14 @@ namespace LootBeam
                 _beamManager = beamManagerObj.AddComponent<LootBeamManager>();
             }
 
-            // Get AssetBundles from AssetbundleLoader
-            var assetBundles = AssetbundleLoader.GetAllAssetbundles();
-            Debug.Log($"[LootBeamMod] Retrieved {assetBundles.Count} prefabs from AssetbundleLoader");
+            // Get beam prefabs from AssetbundleLoader
+            var beamPrefabs = AssetbundleLoader.GetAllBeamPrefabs();
+            Debug.Log($"[LootBeamMod] Retrieved {beamPrefabs.Count} prefabs from AssetbundleLoader");
 
-            // Initialize the manager with AssetBundles
-            _beamManager.Initialize(assetBundles);
+            // Initialize the manager with beam prefabs
+            _beamManager.Initialize(beamPrefabs);
 
-            Debug.Log($"[LootBeamMod] Created LootBeamManager with {assetBundles.Count} prefabs");
+            Debug.Log($"[LootBeamMod] Created LootBeamManager with {beamPrefabs.Count} prefabs");
         }
         
         /// <summary>

@@ -102,8 +102,8 @@ public class LootBeamTests : IDisposable
         AssetbundleLoader.LoadAssetbundles(() => completed = true);
 
         Assert.True(completed);
-        Assert.Equal(Enum.GetNames<LootRarity>(), AssetbundleLoader.GetAllAssetbundles().Select(beam => beam.Value.name));
-        Assert.Equal(Enum.GetValues<LootRarity>(), AssetbundleLoader.GetAllAssetbundles().Keys);
+        Assert.Equal(Enum.GetNames<LootRarity>(), AssetbundleLoader.GetAllBeamPrefabs().Select(beam => beam.Value.name));
+        Assert.Equal(Enum.GetValues<LootRarity>(), AssetbundleLoader.GetAllBeamPrefabs().Keys);
     }
 
     [Fact]
@@ -118,7 +118,7 @@ public class LootBeamTests : IDisposable
 
             Assert.True(completed);
             Assert.Contains($"[AssetbundleLoader] No beam prefab loaded from {path}", Log());
-            Assert.Equal(4, AssetbundleLoader.GetAllAssetbundles().Count);
+            Assert.Equal(4, AssetbundleLoader.GetAllBeamPrefabs().Count);
         }
         finally
         {
